@@ -470,9 +470,7 @@ namespace Braravik.Client.DeploymentManager.ViewModels
                             {
                                 throw new InvalidOperationException("No .cer/.crt file found in cert folder.");
                             }
-                            // Only the device password and the folder are passed here; the device
-                            // IP is not part of this call.
-                            await _brotherLibrary.ManageCert(device.Password, CertPath);
+                            await _brotherLibrary.ManageCert(device.IpAddress, device.Password, CertPath);
                             device.StatusMessage = "SSL Certificate has been installed successfully.";
                             device.CertStatus = Models.Status.Installed;
                         }
@@ -513,7 +511,7 @@ namespace Braravik.Client.DeploymentManager.ViewModels
                 {
                     throw new InvalidOperationException("No .cer/.crt file found in cert folder.");
                 }
-                await _brotherLibrary.ManageCert(Password, CertPath);
+                await _brotherLibrary.ManageCert(IpAddress, Password, CertPath);
                 StatusMessage = "SSL Certificate has been installed successfully.";
             }
             catch (Exception er)

@@ -7,7 +7,7 @@ namespace Braravik.Client.DeploymentManager.ViewModels
 {
     /// <summary>
     /// View model for the start page, which lets the user pick a device brand and opens that
-    /// brand's deployment page inside the main window.
+    /// brand's deployment page in a window of its own while the main window is hidden.
     /// </summary>
     public class MainViewModel : BaseViewModel
     {
