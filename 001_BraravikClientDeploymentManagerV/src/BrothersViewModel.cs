@@ -247,8 +247,7 @@ namespace Braravik.Client.DeploymentManager.ViewModels
                         }
                         else
                         {
-                            // StatusMessage is not updated on this branch, so the row keeps
-                            // showing "Querying the device...".
+                            device.StatusMessage = "Braravik Cloud Capture is not installed.";
                             device.QueryStatus = Models.Status.NotInstalled;
                         }
                     }
@@ -296,17 +295,17 @@ namespace Braravik.Client.DeploymentManager.ViewModels
             try
             {
                 bool check = await _brotherLibrary.CheckECCExist(IpAddress, Password);
-                // The flags are only ever set to true on these branches and are not reset first. A
-                // device queried earlier can therefore leave CanDeploy or CanUninstall enabled.
                 if (check)
                 {
                     StatusMessage = "Braravik Cloud Capture is already installed.";
                     CanUninstall = true;
+                    CanDeploy = false;
                 }
                 else
                 {
                     StatusMessage = "Braravik Cloud Capture is not installed.";
                     CanDeploy = true;
+                    CanUninstall = false;
                 }
                 CanInstallCert = true;
             }
