@@ -42,11 +42,11 @@ namespace Braravik.Client.DeploymentManager.Tests
 
         private JsonNode Printer(string ip) => JsonNode.Parse(File.ReadAllText(Path.Combine(_devices, ip + ".json")));
 
-        private Task Single(string ip, string password, Func<BrothersViewModel, System.Windows.Input.ICommand> command)
+        private Task Single(string ip, string password, System.Windows.Input.ICommand command)
         {
             _viewModel.IpAddress = ip;
             _viewModel.Password = password;
-            return CommandRunner.Run(command(_viewModel));
+            return CommandRunner.Run(command);
         }
 
         private void AddRow(string ip, string password)
@@ -67,7 +67,7 @@ namespace Braravik.Client.DeploymentManager.Tests
         [Fact]
         public async Task Query_FindsTheInstalledApp()
         {
-            await Single(WithApp, "secret", vm => vm.QueryApplicationCommand);
+            await Single(WithApp, "secret", _viewModel.QueryApplicationCommand);
 
             Assert.Equal("Braravik Cloud Capture is already installed.", _viewModel.StatusMessage);
             Assert.True(_viewModel.CanUninstall);
@@ -77,10 +77,10 @@ namespace Braravik.Client.DeploymentManager.Tests
         [Fact]
         public async Task Query_OfAnotherPrinter_ResetsTheFlagsOfTheFirst()
         {
-            await Single(Plain, "secret", vm => vm.QueryApplicationCommand);
+            await Single(Plain, "secret", _viewModel.QueryApplicationCommand);
             Assert.True(_viewModel.CanDeploy);
 
-            await Single(WithApp, "secret", vm => vm.QueryApplicationCommand);
+            await Single(WithApp, "secret", _viewModel.QueryApplicationCommand);
 
             Assert.False(_viewModel.CanDeploy);
             Assert.True(_viewModel.CanUninstall);
@@ -89,7 +89,7 @@ namespace Braravik.Client.DeploymentManager.Tests
         [Fact]
         public async Task Deploy_InstallsTheAppAtTheBraravikUrl()
         {
-            await Single(Plain, "secret", vm => vm.InstallApplicationCommand);
+            await Single(Plain, "secret", _viewModel.InstallApplicationCommand);
 
             Assert.Equal("Braravik Cloud Capture has been installed successfully.", _viewModel.StatusMessage);
             var application = Assert.Single(Printer(Plain)["applications"].AsArray());
@@ -102,7 +102,7 @@ namespace Braravik.Client.DeploymentManager.Tests
         [Fact]
         public async Task Uninstall_RemovesTheApp()
         {
-            await Single(WithApp, "secret", vm => vm.UninstallApplicationCommand);
+            await Single(WithApp, "secret", _viewModel.UninstallApplicationCommand);
 
             Assert.Equal("Braravik Cloud Capture has been uninstalled successfully.", _viewModel.StatusMessage);
             Assert.Empty(Printer(WithApp)["applications"].AsArray());
@@ -115,7 +115,7 @@ namespace Braravik.Client.DeploymentManager.Tests
             File.WriteAllText(Path.Combine(_viewModel.CertPath, "braravik.cer"), "cert");
             File.WriteAllText(Path.Combine(_viewModel.CertPath, "readme.txt"), "not a cert");
 
-            await Single(WithApp, "secret", vm => vm.InstallCertificateCommand);
+            await Single(WithApp, "secret", _viewModel.InstallCertificateCommand);
 
             Assert.Equal("SSL Certificate has been installed successfully.", _viewModel.StatusMessage);
             Assert.Equal("braravik.cer", (string)Assert.Single(Printer(WithApp)["certificates"].AsArray()));
@@ -128,12 +128,12 @@ namespace Braravik.Client.DeploymentManager.Tests
             await CommandRunner.Run(withoutTool.QueryApplicationCommand);
             Assert.Equal("settingcmd.exe not found. Please download and configure it in Brother Remote Deployment Tool section.", withoutTool.StatusMessage);
 
-            await Single(WithApp, "wrong", vm => vm.QueryApplicationCommand);
+            await Single(WithApp, "wrong", _viewModel.QueryApplicationCommand);
             Assert.StartsWith("Error querying device: ", _viewModel.StatusMessage);
             Assert.Contains("wrong password", _viewModel.StatusMessage);
             Assert.False(_viewModel.CanUninstall);
 
-            await Single(WithApp, "secret", vm => vm.InstallCertificateCommand);
+            await Single(WithApp, "secret", _viewModel.InstallCertificateCommand);
             Assert.Equal("Installer error: No .cer/.crt file found in cert folder.", _viewModel.StatusMessage);
         }
 
