@@ -493,8 +493,6 @@ namespace Braravik.Client.DeploymentManager.ViewModels
 
         private async Task InstallCert()
         {
-            // An initialization failure does not stop this method. Its message is overwritten on
-            // the next line, and the certificate attempt still goes ahead.
             try
             {
                 await _brotherLibrary.InitializeAsync();
@@ -502,6 +500,7 @@ namespace Braravik.Client.DeploymentManager.ViewModels
             catch (Exception err)
             {
                 StatusMessage = err.Message;
+                return;
             }
             StatusMessage = "Installing SSL certificate...";
             try
@@ -548,15 +547,13 @@ namespace Braravik.Client.DeploymentManager.ViewModels
                     }
                     try
                     {
-                        // Unlike the other batch loops, an initialization failure does not skip
-                        // the device. Register is still attempted, and its result overwrites this
-                        // status.
                         await _brotherLibrary.InitializeAsync();
                     }
                     catch (Exception ex)
                     {
                         device.StatusMessage = ex.Message;
                         device.InstallStatus = Models.Status.Failed;
+                        continue;
                     }
                     try
                     {
@@ -585,9 +582,6 @@ namespace Braravik.Client.DeploymentManager.ViewModels
 
         private async Task InstallApplicationAsync()
         {
-            // As in InstallCert, an initialization failure is shown only briefly before the next
-            // status message replaces it. Register is then called without checking for a blank IP
-            // or password.
             try
             {
                 await _brotherLibrary.InitializeAsync();
@@ -595,8 +589,14 @@ namespace Braravik.Client.DeploymentManager.ViewModels
             catch (Exception err)
             {
                 StatusMessage = err.Message;
+                return;
             }
             StatusMessage = "Deploying application...";
+            if (string.IsNullOrWhiteSpace(IpAddress) || string.IsNullOrWhiteSpace(Password))
+            {
+                StatusMessage = "Please provide valid IP address, and password.";
+                return;
+            }
             try
             {
                 await _brotherLibrary.Register(IpAddress, Password, ECCUrl);

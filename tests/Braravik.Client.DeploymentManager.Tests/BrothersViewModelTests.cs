@@ -135,6 +135,27 @@ namespace Braravik.Client.DeploymentManager.Tests
 
             await Single(WithApp, "secret", _viewModel.InstallCertificateCommand);
             Assert.Equal("Installer error: No .cer/.crt file found in cert folder.", _viewModel.StatusMessage);
+
+            await Single(Plain, "", _viewModel.InstallApplicationCommand);
+            Assert.Equal("Please provide valid IP address, and password.", _viewModel.StatusMessage);
+        }
+
+        [Fact]
+        public async Task WithoutTheTool_DeployAndCertificateStopAtTheMissingTool()
+        {
+            const string NotFound = "settingcmd.exe not found. Please download and configure it in Brother Remote Deployment Tool section.";
+            var withoutTool = new BrothersViewModel { IpAddress = Plain, Password = "secret" };
+
+            await CommandRunner.Run(withoutTool.InstallApplicationCommand);
+            Assert.Equal(NotFound, withoutTool.StatusMessage);
+            await CommandRunner.Run(withoutTool.InstallCertificateCommand);
+            Assert.Equal(NotFound, withoutTool.StatusMessage);
+
+            var row = new BrothersViewModel.BrotherClientDetails { IpAddress = Plain, Password = "secret", QueryStatus = Status.NotInstalled };
+            withoutTool.BrotherClients.Add(row);
+            await withoutTool.BatchInstall();
+            Assert.Equal(NotFound, row.StatusMessage);
+            Assert.Equal(Status.Failed, row.InstallStatus);
         }
 
         [Fact]
