@@ -364,10 +364,8 @@ namespace Braravik.Client.DeploymentManager.ViewModels
                     {
                         await _brotherLibrary.Deregister(device.IpAddress, device.Password);
                         device.StatusMessage = "Braravik Cloud Capture has been uninstalled successfully.";
-                        // After a successful uninstall InstallStatus becomes NotInstalled, but
-                        // QueryStatus stays Installed. A later batch install still refuses this
-                        // row until the device is queried again.
                         device.InstallStatus = Models.Status.NotInstalled;
+                        device.QueryStatus = Models.Status.NotInstalled;
                     }
                     catch (Exception ex)
                     {
@@ -562,6 +560,7 @@ namespace Braravik.Client.DeploymentManager.ViewModels
                         await _brotherLibrary.Register(device.IpAddress, device.Password, ECCUrl);
                         device.StatusMessage = "Braravik Cloud Capture has been installed successfully.";
                         device.InstallStatus = Models.Status.Installed;
+                        device.QueryStatus = Models.Status.Installed;
                     }
                     catch (Exception ex)
                     {
@@ -686,10 +685,9 @@ namespace Braravik.Client.DeploymentManager.ViewModels
                 }
 
                 int successCount = 0, failCount = 0;
-                // The first line counts as a header if it contains "ip" in any letter case, and it
-                // is then skipped. A data row that happens to contain that text would be dropped
-                // as well.
-                int startIndex = lines[0].ToLower().Contains("ip") ? 1 : 0;
+                // The first line counts as a header if its first column contains "ip" in any
+                // letter case, and it is then skipped.
+                int startIndex = lines[0].Split(',')[0].ToLower().Contains("ip") ? 1 : 0;
 
                 for (int i = startIndex; i < lines.Length; i++)
                 {
@@ -737,13 +735,14 @@ namespace Braravik.Client.DeploymentManager.ViewModels
             }
         }
         /// <summary>
-        /// Removes all single and double quotes anywhere in the value, not only at the ends. This
-        /// means a password that really contains a quote character loses it.
+        /// Removes one pair of single or double quotes around the value, so a quote character
+        /// inside a password is kept.
         /// </summary>
         private string Clean(string input)
         {
             if (string.IsNullOrWhiteSpace(input)) return string.Empty;
-            return input.Trim().Replace("\"", "").Replace("'", "");
+            var value = input.Trim();
+            return value.Length > 1 && (value[0] == '"' || value[0] == '\'') && value[^1] == value[0] ? value[1..^1] : value;
         }
 
         public ICommand RemoveDeviceCommand => new RelayCommand((object device) =>

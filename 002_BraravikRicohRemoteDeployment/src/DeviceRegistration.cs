@@ -54,9 +54,7 @@ namespace Braravik.Ricoh.RemoteDeployment
             HttpResponseMessage responseMessage;
             try
             {
-                // The URL is appended unencoded; a registration URL containing '&' or '#' changes
-                // the query the device sees.
-                responseMessage = _client.GetAsync("/rws/sop/webbrowsernx/shortcuts?url="+_registrationUrl).Result;
+                responseMessage = _client.GetAsync("/rws/sop/webbrowsernx/shortcuts?url="+Uri.EscapeDataString(_registrationUrl ?? "")).Result;
             }
             catch (Exception e)
             {
