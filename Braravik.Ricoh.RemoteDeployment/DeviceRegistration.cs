@@ -43,11 +43,11 @@ namespace Braravik.Ricoh.RemoteDeployment
             GetSettingAvailability();
         }
 
-        private static bool ServerCertificateCustomValidationCallback(HttpRequestMessage arg1, System.Security.Cryptography.X509Certificates.X509Certificate2 arg2, System.Security.Cryptography.X509Certificates.X509Chain arg3, System.Net.Security.SslPolicyErrors arg4)
+        private static bool ServerCertificateCustomValidationCallback(HttpRequestMessage request, System.Security.Cryptography.X509Certificates.X509Certificate2 certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
         {
             // Accepts a certificate only when there are no policy errors at all, so a self-signed
             // device certificate fails every call.
-            return arg4 == System.Net.Security.SslPolicyErrors.None;
+            return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
         }
         public bool CheckDeviceRegistrationStatus()
         {
@@ -108,8 +108,7 @@ namespace Braravik.Ricoh.RemoteDeployment
         {
             string dataToEncode = _userName + ":" + _password;
             byte[] bytesToEncode = Encoding.UTF8.GetBytes(dataToEncode);
-            var result = Convert.ToBase64String(bytesToEncode);
-            return result;
+            return Convert.ToBase64String(bytesToEncode);
         }
 
         public void DeregisterShortcut()
